@@ -1,5 +1,4 @@
 using CommandLine;
-using CommandLine.Text;
 
 namespace WiGigDockFlashBurner
 {
@@ -21,14 +20,5 @@ namespace WiGigDockFlashBurner
 
         [Option("reset", Required = false, HelpText = "Optional. Is reset needed when burn is done. If not specified - no reset is needed.")]
         public bool IsResetNeeded { get; set; }
-
-        [HelpOption]
-        public string GetUsage()
-        {
-            // Builds the help text from the option attributes and appends any parse errors the
-            // parser collected.
-            return HelpText.AutoBuild(this,
-              (HelpText current) => HelpText.DefaultParsingErrorsHandler(this, current), false);
-        }
     }
 }

@@ -41,17 +41,20 @@ namespace WiGigDockFlashBurner
             // The package is burned from a temporary copy that is made readable by everyone.
             string tempPackageFile = System.IO.Path.GetTempFileName();
             File.Copy(Args.PackageFile, tempPackageFile, true);
-            var dInfo = new DirectoryInfo(tempPackageFile);
-            var dSecurity = dInfo.GetAccessControl();
-            // The inherit flags have no effect on a plain file, since they only apply to
-            // containers.
-            dSecurity.AddAccessRule(new FileSystemAccessRule(
-                new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                FileSystemRights.Read,
-                InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
-                PropagationFlags.NoPropagateInherit,
-                AccessControlType.Allow));
-            dInfo.SetAccessControl(dSecurity);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                var dInfo = new DirectoryInfo(tempPackageFile);
+                var dSecurity = dInfo.GetAccessControl();
+                // The inherit flags have no effect on a plain file, since they only apply to
+                // containers.
+                dSecurity.AddAccessRule(new FileSystemAccessRule(
+                    new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    FileSystemRights.Read,
+                    InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
+                    PropagationFlags.NoPropagateInherit,
+                    AccessControlType.Allow));
+                dInfo.SetAccessControl(dSecurity);
+            }
 
             byte passwordLength = 0;
             byte[] passwordBytes = new byte[0];

@@ -7,9 +7,9 @@ namespace WiGigDockFlashBurner
     {
         static int Main(string[] inputArgs)
         {
-            var args = new ArgumentsInfo();
+            var args = (Parser.Default.ParseArguments<ArgumentsInfo>(inputArgs) as Parsed<ArgumentsInfo>)?.Value;
             
-            if (!Parser.Default.ParseArguments(inputArgs, args))
+            if (args == null)
             {
                 // The parser has already printed usage or errors at this point.
                 return 1; // Wrong incoming parameters
