@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using FendaVo.Resources.Language.DockDiscoveryRecOnboard;
 
 namespace FendaVo.View
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using WpfLocalization.Localization;
-using FendaVo.ViewModel.Control;
 
 namespace FendaVo.View
 {

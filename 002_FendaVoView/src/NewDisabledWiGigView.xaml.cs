@@ -1,5 +1,3 @@
-using FendaVo.ViewModel.Control;
-
 namespace FendaVo.View
 {
     /// <summary>

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace FendaVo.View
+{
+    /// <summary>
+    /// Base of the program's windows.
+    /// </summary>
+    public class ViewBase : Window
+    {
+    }
+}
