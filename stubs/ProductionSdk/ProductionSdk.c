@@ -41,6 +41,11 @@ static int sdk_ok(void *hWrapperHandle)
     return sdk_open && hWrapperHandle == &sdk_handle;
 }
 
+static int session_ok(void *hWrapperHandle, void *hDockManagementHandle)
+{
+    return sdk_ok(hWrapperHandle) && session_open && hDockManagementHandle == &session_handle;
+}
+
 static void report(unsigned int status, unsigned int progress)
 {
     if (subscribed != NULL)
@@ -164,7 +169,7 @@ int IntelWiGigSdk_InitializeDockManagementSession(void *hWrapperHandle, const un
 
 int IntelWiGigSdk_FinalizeDockManagementSession(void *hWrapperHandle, void *hDockManagementHandle)
 {
-    if (!sdk_ok(hWrapperHandle) || !session_open || hDockManagementHandle != &session_handle)
+    if (!session_ok(hWrapperHandle, hDockManagementHandle))
     {
         return STATUS_FAILURE;
     }
@@ -180,8 +185,7 @@ int IntelWiGigSdk_CmdStartDockFWUpgrade(void *hWrapperHandle, void *hDockManagem
 
     *pRejectReason = REJECT_NONE;
     snprintf(path, sizeof path, "%.*s", (int)fileNameLength, pFileName);
-    if (!sdk_ok(hWrapperHandle) || !session_open || hDockManagementHandle != &session_handle ||
-        (upgrade_file = fopen(path, "rb")) == NULL)
+    if (!session_ok(hWrapperHandle, hDockManagementHandle) || (upgrade_file = fopen(path, "rb")) == NULL)
     {
         return STATUS_FAILURE;
     }
