@@ -15,6 +15,7 @@ namespace WiGigDockFlashBurner
     class MainHandler : IDisposable
     {
         private AutoResetEvent _wait;
+        private string _tempPackageFile;
         private WiGigSDKDockWrapper _sdk;
         public ArgumentsInfo Args { get; set; }
         public List<string> ValidationErrors { get; set; }
@@ -38,8 +39,9 @@ namespace WiGigDockFlashBurner
             // Created before the SDK so the status callback always has an event to signal.
             _wait = new AutoResetEvent(false);
 
-            // The package is burned from a temporary copy that is made readable by everyone.
-            string tempPackageFile = System.IO.Path.GetTempFileName();
+            // The package is burned from a temporary copy that is made readable by everyone, and
+            // deleted by Dispose.
+            string tempPackageFile = _tempPackageFile = System.IO.Path.GetTempFileName();
             File.Copy(Args.PackageFile, tempPackageFile, true);
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
@@ -96,10 +98,14 @@ namespace WiGigDockFlashBurner
             }
 
             // The upgrade command only starts the burn. Completion arrives through the callback,
-            // which sets the event on the final status.
+            // which sets the event on the final status or on an error status.
             if (!_wait.WaitOne(new TimeSpan(0, 2, 0)))
             {
                 throw new Exception("Timeout expired. Upgrade package has failed.");
+            }
+            if (_sdk.UpgradeStatus >= eDockUpgradeStatus.DOCK_UPGRADE_STATUS_ERROR_UPGRADE_TIMEOUT)
+            {
+                throw new Exception(string.Format("Upgrade package has failed with status '{0}'.", _sdk.UpgradeStatus));
             }
         }
 
@@ -135,6 +141,12 @@ namespace WiGigDockFlashBurner
                 _sdk.Fini();
 
                 _sdk = null;
+            }
+
+            _wait?.Dispose();
+            if (_tempPackageFile != null)
+            {
+                File.Delete(_tempPackageFile);
             }
         }
     }

@@ -92,6 +92,12 @@ namespace WiGigDockFlashBurner
 
 
         private IntPtr _dockManagementHandle = IntPtr.Zero;
+        private bool _isResetNeeded;
+
+        /// <summary>
+        /// The last state that the dock reported for the upgrade.
+        /// </summary>
+        public eDockUpgradeStatus UpgradeStatus { get; private set; }
 
         public WiGigSDKDockWrapper(Action<uint, string, bool> upgradeStatusCallback)
         {
@@ -108,9 +114,11 @@ namespace WiGigDockFlashBurner
 
         private void CallToChanges(eDockUpgradeStatus upgradeStatus, uint progress)
         {
-            // Only the resetting state is reported as done. Error states and a burn without reset
-            // never signal completion, so the caller waits out its timeout in those cases.
-            _upgradeStatusCallback(progress, upgradeStatus.ToString(), upgradeStatus == eDockUpgradeStatus.DOCK_UPGRADE_STATUS_RESETING_DEVICE);
+            // The burn is done at its last state (the resetting state, or the ICS update when no
+            // reset is needed) or at an error state.
+            UpgradeStatus = upgradeStatus;
+            _upgradeStatusCallback(progress, upgradeStatus.ToString(), upgradeStatus >= eDockUpgradeStatus.DOCK_UPGRADE_STATUS_ERROR_UPGRADE_TIMEOUT ||
+                upgradeStatus == (_isResetNeeded ? eDockUpgradeStatus.DOCK_UPGRADE_STATUS_RESETING_DEVICE : eDockUpgradeStatus.DOCK_UPGRADE_STATUS_ICS_UPDATE));
         }
 
         public override WiGigCommon.WIGIG_STATUS EnableIndications()
@@ -157,6 +165,7 @@ namespace WiGigDockFlashBurner
         public bool UpgradeFwPackage(eFwSlotId slotId, string fileName, uint fileNameLength, bool isResetNeeded)
         {
             eFwUpgradeRejectReason rejectReason;
+            _isResetNeeded = isResetNeeded;
             // rejectReason is read only on failure, and it holds whatever the native call wrote.
             WiGigCommon.WIGIG_STATUS status = IntelWiGigSdk_CmdStartDockFWUpgrade(SDK.WrapperHandle, _dockManagementHandle, slotId, fileName, fileNameLength, isResetNeeded, out rejectReason);
             if (status != WiGigCommon.WIGIG_STATUS.WIGIG_STATUS_SUCCESS)

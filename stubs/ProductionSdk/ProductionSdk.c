@@ -2,7 +2,8 @@
  * Stand-in for the WiGig dock and its native production SDK (ProductionSdk.dll), which these
  * machines lack: one simulated dock, with only the functions the burner calls. Statuses are
  * 0 for success and 1 for failure. The dock's password comes from PRODUCTION_SDK_DOCK_PASSWORD
- * (unset: empty). Built as libProductionSdk.so by WiGigDockFlashBurner.csproj.
+ * (unset: empty). An empty package fails verification. Built as libProductionSdk.so by
+ * WiGigDockFlashBurner.csproj.
  */
 #include <iconv.h>
 #include <limits.h>
@@ -19,8 +20,10 @@ enum
     UPGRADE_STARTED = 1,
     UPGRADE_FILE_TRANSFER,
     UPGRADE_VERIFICATION,
-    UPGRADE_RESETING_DEVICE = 9
+    UPGRADE_ICS_UPDATE = 8,
+    UPGRADE_RESETING_DEVICE
 };
+static const unsigned int UPGRADE_ERROR_VERIFICATION = 0x80000002u; /* an empty package */
 
 typedef void (*upgrade_status_callback)(unsigned int status, unsigned int progress);
 
@@ -73,8 +76,14 @@ static void *burn(void *unused)
         report(UPGRADE_FILE_TRANSFER, (unsigned int)(done * 100 / size));
     }
     fclose(upgrade_file);
+    if (done == 0)
+    {
+        report(UPGRADE_ERROR_VERIFICATION, 0);
+        return NULL;
+    }
 
-    for (status = UPGRADE_VERIFICATION; status <= UPGRADE_RESETING_DEVICE; status++)
+    /* Without a reset, the burn ends with the ICS update. */
+    for (status = UPGRADE_VERIFICATION; status <= (upgrade_reset ? UPGRADE_RESETING_DEVICE : UPGRADE_ICS_UPDATE); status++)
     {
         report(status, 100);
     }

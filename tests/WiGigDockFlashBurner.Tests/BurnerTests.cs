@@ -71,9 +71,15 @@ namespace WiGigDockFlashBurner.Tests
 
             Assert.Equal(0, result.ExitCode);
             Assert.Contains("Upgrade status: 'DOCK_UPGRADE_STATUS_FILE_TRANSFER' , Progress in %: '100'", result.Output);
-            Assert.Contains("Upgrade status: 'DOCK_UPGRADE_STATUS_RESETING_DEVICE'", result.Output);
+            Assert.Contains("Upgrade status: 'DOCK_UPGRADE_STATUS_ICS_UPDATE'", result.Output);
             Assert.EndsWith("Dock burning process has finished successfully !!!" + Environment.NewLine, result.Output);
             Assert.Contains("burned 3000 bytes to the current slot, no reset.", result.Errors);
+
+            var empty = Path.GetTempFileName();
+            result = Burner("", "--package", empty);
+
+            Assert.Equal(1, result.ExitCode);
+            Assert.Contains("Upgrade package has failed with status 'DOCK_UPGRADE_STATUS_ERROR_VERIFICATION'.", result.Output);
         }
 
         [Fact]
