@@ -70,9 +70,7 @@ namespace WiGigDockFlashBurner
             }
             eFwSlotId slotId = Args.IsFactorySlot ? eFwSlotId.FW_SLOT_ID_FACTORY : eFwSlotId.FW_SLOT_ID_CURRENT;
 
-            Action<uint, string, bool> displayUpgradeStatusMessageCallback = DisplayUpgradeStatusMessage;
-
-            _sdk = new WiGigSDKDockWrapper(displayUpgradeStatusMessageCallback);
+            _sdk = new WiGigSDKDockWrapper(DisplayUpgradeStatusMessage);
 
             if (!_sdk.Init())
             {

@@ -19,10 +19,8 @@ namespace WiGigDockFlashBurner
 
             foreach (var property in properties)
             {
-                foreach (var attribute in property.GetCustomAttributes(typeof(ValidationAttribute), true))
+                foreach (ValidationAttribute validationAttribute in property.GetCustomAttributes(typeof(ValidationAttribute), true))
                 {
-                    ValidationAttribute validationAttribute = attribute as ValidationAttribute;
-
                     if (!validationAttribute.Validate(property.GetValue(args, null)))
                     {
                         // Collects every failing message instead of stopping at the first one. The
